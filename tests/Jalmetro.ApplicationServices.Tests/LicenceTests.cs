@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 namespace Jalmetro.ApplicationServices.Tests
@@ -23,32 +22,31 @@ namespace Jalmetro.ApplicationServices.Tests
 			Assert.Equal(3, second);
 		}
 
+		private static void AssertRefused(Result result, string call, string email)
+		{
+			Assert.Equal(Result.ActivationStatusCode, result);
+			string message;
+			Assert.Equal(Result.Success, SdAppServicesInterop.GetCustomErrorMessage(out message));
+			Assert.Contains(call, message);
+			Assert.Contains(email, message);
+		}
+
 		[Fact]
 		public void Activation_IsRefusedNamingTheCallAndEmail()
 		{
 			string file = Path.GetTempFileName();
 			Assert.Equal(Result.Success, SdAppServicesInterop.SaveOfflineSerialActivationFile("offline@example.com", "SERIAL-1", file));
+			AssertRefused(SdAppServicesInterop.StartTrial("trial@example.com"), "StartTrial", "trial@example.com");
+			AssertRefused(SdAppServicesInterop.ActivateSerial("serial@example.com", "SERIAL-1"), "ActivateSerial", "serial@example.com");
+			AssertRefused(SdAppServicesInterop.OfflineActivate(file), "OfflineActivate", "offline@example.com");
+			AssertRefused(SdAppServicesInterop.DeactivateRegistration("serial@example.com", "SERIAL-1", null), "DeactivateRegistration", "serial@example.com");
+			AssertRefused(SdAppServicesInterop.ActivateAccount("account@example.com", "secret"), "ActivateAccount", "account@example.com");
 			var request = new SdAppServicesInterop.ActivationRequest();
-			var calls = new Tuple<string, string, Func<Result>>[]
-			{
-				Tuple.Create("StartTrial", "trial@example.com", (Func<Result>)(() => SdAppServicesInterop.StartTrial("trial@example.com"))),
-				Tuple.Create("ActivateSerial", "serial@example.com", (Func<Result>)(() => SdAppServicesInterop.ActivateSerial("serial@example.com", "SERIAL-1"))),
-				Tuple.Create("OfflineActivate", "offline@example.com", (Func<Result>)(() => SdAppServicesInterop.OfflineActivate(file))),
-				Tuple.Create("DeactivateRegistration", "serial@example.com", (Func<Result>)(() => SdAppServicesInterop.DeactivateRegistration("serial@example.com", "SERIAL-1", null))),
-				Tuple.Create("ActivateAccount", "account@example.com", (Func<Result>)(() => SdAppServicesInterop.ActivateAccount("account@example.com", "secret"))),
-				Tuple.Create("VerifyActivation", "account@example.com", (Func<Result>)(() => SdAppServicesInterop.VerifyActivation(ref request))),
-				Tuple.Create("ValidateLicense", "account@example.com", (Func<Result>)SdAppServicesInterop.ValidateLicense),
-			};
-			string text;
-			foreach (var call in calls)
-			{
-				Assert.Equal(Result.ActivationStatusCode, call.Item3());
-				Assert.Equal(Result.Success, SdAppServicesInterop.GetCustomErrorMessage(out text));
-				Assert.Contains(call.Item1, text);
-				Assert.Contains(call.Item2, text);
-			}
-			Assert.Equal(Result.Success, SdAppServicesInterop.GetStoredTrialEmail(out text));
-			Assert.Equal("account@example.com", text);
+			AssertRefused(SdAppServicesInterop.VerifyActivation(ref request), "VerifyActivation", "account@example.com");
+			AssertRefused(SdAppServicesInterop.ValidateLicense(), "ValidateLicense", "account@example.com");
+			string email;
+			Assert.Equal(Result.Success, SdAppServicesInterop.GetStoredTrialEmail(out email));
+			Assert.Equal("account@example.com", email);
 			Assert.Equal(Result.InvalidArgument, SdAppServicesInterop.StartTrial(""));
 			Assert.Equal(Result.InvalidArgument, SdAppServicesInterop.ActivateSerial("serial@example.com", ""));
 			Assert.Equal(Result.NotFound, SdAppServicesInterop.OfflineActivate(file + ".missing"));
