@@ -588,22 +588,24 @@ EXPORT(31, SetLicenseChangeCallback, (LicenseChanged callback, void *context))
 	return Success;
 }
 
-EXPORT(19, StartTrial, (const char *address))
+/* StartTrial and ActivateAccount keep their email as the stored trial email, then are refused. */
+static int keep_and_refuse(const char *call, const char *address)
 {
 	NEEDS_INIT;
 	if (empty(address))
-		return logged("StartTrial", address, InvalidArgument);
+		return logged(call, address, InvalidArgument);
 	set_str(&trial_email, address);
-	return refuse("StartTrial", address);
+	return refuse(call, address);
+}
+
+EXPORT(19, StartTrial, (const char *address))
+{
+	return keep_and_refuse("StartTrial", address);
 }
 
 EXPORT(20, ActivateAccount, (const char *address, const char *secret))
 {
-	NEEDS_INIT;
-	if (empty(address))
-		return logged("ActivateAccount", address, InvalidArgument);
-	set_str(&trial_email, address);
-	return refuse("ActivateAccount", address);
+	return keep_and_refuse("ActivateAccount", address);
 }
 
 EXPORT(21, ActivateSerial, (const char *address, const char *serial))
