@@ -49,6 +49,16 @@ static void set_str(char **target, const char *value)
 	*target = value ? strdup(value) : NULL;
 }
 
+/* The setters of a stored value that can't be empty. */
+static int store(char **target, const char *value)
+{
+	NEEDS_INIT;
+	if (empty(value))
+		return InvalidArgument;
+	set_str(target, value);
+	return Success;
+}
+
 static char *format(const char *fmt, ...)
 {
 	char *s;
@@ -409,11 +419,7 @@ EXPORT(11, GetStoredCredentials, (char *address, size_t *addressSize, char *secr
 
 EXPORT(32, SetStoredTrialEmail, (const char *address))
 {
-	NEEDS_INIT;
-	if (empty(address))
-		return InvalidArgument;
-	set_str(&trial_email, address);
-	return Success;
+	return store(&trial_email, address);
 }
 
 EXPORT(15, GetStoredTrialEmail, (char *address, size_t *addressSize))
@@ -424,11 +430,7 @@ EXPORT(15, GetStoredTrialEmail, (char *address, size_t *addressSize))
 
 EXPORT(58, SetAccountUserName, (const char *userName))
 {
-	NEEDS_INIT;
-	if (empty(userName))
-		return InvalidArgument;
-	set_str(&user_name, userName);
-	return Success;
+	return store(&user_name, userName);
 }
 
 EXPORT(57, GetAccountUserName, (char *userName, size_t *userNameSize))
