@@ -526,14 +526,13 @@ EXPORT(29, GetNextProductDescription, (int *productId, char *description, size_t
 	return result;
 }
 
+/* NotFound when there are no products at all. */
 EXPORT(28, GetFirstProductDescription, (int *productId, char *description, size_t *descriptionSize))
 {
 	NEEDS_INIT;
-	load_products();
-	if (!products.count)
-		return NotFound;
 	product_index = 0;
-	return GetNextProductDescription(productId, description, descriptionSize);
+	int result = GetNextProductDescription(productId, description, descriptionSize);
+	return result == NoMoreData ? NotFound : result;
 }
 
 EXPORT(18, DetectConnection, (int *connected))
