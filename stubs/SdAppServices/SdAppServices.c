@@ -1,9 +1,9 @@
 /*
  * Stand-in for the maker's native SdAppServices library, which can't be had here; built as
- * SdAppServices_x64.dll by SdAppServices.targets. Written from src/SdAppServicesInterop.cs and
- * ../shared/stand-in.md alone. Its state lives in this process; its package file is the dlo_sas
- * folder beside it; its licence server always refuses; it opens no browser, and the file that the
- * Update property names stands in for the update server.
+ * SdAppServices_x64.dll by SdAppServices.targets. Written from src/SdAppServicesInterop.cs alone.
+ * Its state lives in this process; its package file is the dlo_sas folder beside it; its licence
+ * server always refuses; it opens no browser, and the file that the Update property names stands
+ * in for the update server.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
