@@ -203,6 +203,7 @@ namespace Jalmetro.ApplicationServices
         /// Assigned on initialization as a thread safe LicenseChangedDelegate. Registers the callback with the internal SdAppServices object, and unregisters when the object is destroyed. This is expected to be called any time the license state
         /// changes (on startup when the license status is calculated from the cache, when a license verification is succesful, when a new activation was made, or when SdAppServices::ActivationStatusCode is returned by SdAppServices::VerifyActivation()).
         /// </summary>
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		private delegate void LicenseChangedDelegate(IntPtr ptr);
 
 		/// <summary>
@@ -213,9 +214,14 @@ namespace Jalmetro.ApplicationServices
 		private static void OnLicenseChanged(IntPtr ptr)
 		{
 			Sas.LicenseChangedDelegate del;
+			bool found;
+			lock (mLicenseChangeCallbackLock)
+			{
+				found = mLicenseChangedCallbackDictionary.TryGetValue(ptr, out del);
+			}
 			// A key with no entry is ignored, so a callback arriving for an unknown context does
 			// nothing.
-			if ( mLicenseChangedCallbackDictionary.TryGetValue(ptr, out del) )
+			if ( found )
 			{
 				del();
 			}
@@ -626,7 +632,12 @@ namespace Jalmetro.ApplicationServices
 		private static void OnDownloadUpdate_x64(IntPtr ptr, bool complete, ulong downloaded, ulong totalBytes)
 		{
 			Sas.DownloadUpdateDelegate del;
-			if ( mDownloadUpdateCallbackDictionary.TryGetValue(ptr, out del) )
+			bool found;
+			lock (mDownloadUpdateCallbackLock)
+			{
+				found = mDownloadUpdateCallbackDictionary.TryGetValue(ptr, out del);
+			}
+			if ( found )
 			{
 				del(complete, downloaded, totalBytes);
 			}
@@ -639,7 +650,12 @@ namespace Jalmetro.ApplicationServices
 		private static void OnDownloadUpdate_x86(IntPtr ptr, bool complete, uint downloaded, uint totalBytes)
 		{
 			Sas.DownloadUpdateDelegate del;
-			if ( mDownloadUpdateCallbackDictionary.TryGetValue(ptr, out del) )
+			bool found;
+			lock (mDownloadUpdateCallbackLock)
+			{
+				found = mDownloadUpdateCallbackDictionary.TryGetValue(ptr, out del);
+			}
+			if ( found )
 			{
 				del(complete, downloaded, totalBytes);
 			}
@@ -1423,8 +1439,8 @@ namespace Jalmetro.ApplicationServices
 		public static Result SetLicenseChangeCallback(Sas.LicenseChangedDelegate callback)
 		{
 			IntPtr ptr = IntPtr.Zero;
-			// The lock makes taking and advancing the counter one step, so two registrations on
-			// different threads never receive the same context value.
+			// The lock makes taking and advancing the counter and adding the entry one step, so two
+			// registrations on different threads never receive the same context value.
 			lock (mLicenseChangeCallbackLock)
 			{
 				ptr = mNextLicenseChangedKey;
@@ -1436,10 +1452,10 @@ namespace Jalmetro.ApplicationServices
 				{
 					mNextLicenseChangedKey += 1;
 				}
+				// The entry is added before the native call so a callback fired during registration
+				// can already find its delegate. Add throws if the key is already present.
+				mLicenseChangedCallbackDictionary.Add(ptr, callback);
 			}
-			// The entry is added before the native call so a callback fired during registration
-			// can already find its delegate. Add throws if the key is already present.
-			mLicenseChangedCallbackDictionary.Add(ptr, callback);
 			if (Is64BitProcess)
 			{
 				return SetLicenseChangeCallback_x64(mStaticLicenseChangedDelegate, ptr);
@@ -1719,9 +1735,9 @@ namespace Jalmetro.ApplicationServices
 				{
 					mNextDownloadUpdateKey += 1;
 				}
+				// Added before the download starts so the first progress report can be routed.
+				mDownloadUpdateCallbackDictionary.Add(ptr, callback);
 			}
-			// Added before the download starts so the first progress report can be routed.
-			mDownloadUpdateCallbackDictionary.Add(ptr, callback);
 			if (Is64BitProcess)
 			{
 				// The x64 entry point takes the delegate with ulong counts and the x86 one takes
