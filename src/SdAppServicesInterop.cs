@@ -824,7 +824,7 @@ namespace Jalmetro.ApplicationServices
 					// At this point size holds the length the native side asked for, so the new
 					// buffer is built from it.
 					sb = new StringBuilder((int)size);
-					size = (uint)(sb.Capacity + 1);
+					size = (ulong)sb.Capacity + 1;
 					res = GetProperty_x64(key, sb, ref size);
 				}
 			}
@@ -1313,7 +1313,7 @@ namespace Jalmetro.ApplicationServices
 				if (res == Result.BufferToSmall)
 				{
 					sb = new StringBuilder((int)size);
-					size = (uint)(sb.Capacity + 1);
+					size = (ulong)sb.Capacity + 1;
 					res = GetProductDescription_x64(productId, sb, ref size);
 				}
 			}
