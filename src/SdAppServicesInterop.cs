@@ -1444,14 +1444,7 @@ namespace Jalmetro.ApplicationServices
 			lock (mLicenseChangeCallbackLock)
 			{
 				ptr = mNextLicenseChangedKey;
-				if (Is64BitProcess)
-				{
-					mNextLicenseChangedKey += 1;
-				}
-				else
-				{
-					mNextLicenseChangedKey += 1;
-				}
+				mNextLicenseChangedKey += 1;
 				// The entry is added before the native call so a callback fired during registration
 				// can already find its delegate. Add throws if the key is already present.
 				mLicenseChangedCallbackDictionary.Add(ptr, callback);
@@ -1727,14 +1720,7 @@ namespace Jalmetro.ApplicationServices
 			lock(mDownloadUpdateCallbackLock)
 			{
 				ptr = mNextDownloadUpdateKey;
-				if (Is64BitProcess)
-				{
-					mNextDownloadUpdateKey += 1;
-				}
-				else
-				{
-					mNextDownloadUpdateKey += 1;
-				}
+				mNextDownloadUpdateKey += 1;
 				// Added before the download starts so the first progress report can be routed.
 				mDownloadUpdateCallbackDictionary.Add(ptr, callback);
 			}
