@@ -764,10 +764,10 @@ namespace Jalmetro.ApplicationServices
         // activationId - A pointer to an integer that will contain the id
         // autoRenew - Whether or not it's an automatic serial renewal or not, only applicable on serials
         [DllImport("SdAppServices.dll", EntryPoint = "#61", CallingConvention=CallingConvention.Cdecl)]
-		private static extern Result GetActivationInfo_x86(ref int activationid, ref bool autoRenew);
+		private static extern Result GetActivationInfo_x86(ref int activationId, ref bool autoRenew);
 
 		[DllImport("SdAppServices_x64.dll", EntryPoint = "#61", CallingConvention=CallingConvention.Cdecl)]
-		private static extern Result GetActivationInfo_x64(ref int activationid, ref bool autoRenew);
+		private static extern Result GetActivationInfo_x64(ref int activationId, ref bool autoRenew);
 
 		/// <summary>
 		/// Returns true if we can determine if the current process is 64-bit or not.
