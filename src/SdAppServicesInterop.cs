@@ -770,7 +770,7 @@ namespace Jalmetro.ApplicationServices
 		private static extern Result GetActivationInfo_x64(ref int activationId, ref bool autoRenew);
 
 		/// <summary>
-		/// Returns true if we can determine if the current process is 64-bit or not.
+		/// True when the current process is 64-bit, from the size of a pointer.
 		/// </summary>
 		private static bool Is64BitProcess
 		{
