@@ -1927,18 +1927,16 @@ namespace Jalmetro.ApplicationServices
 		/// </summary>
 		public static Result GetActivationInfo(out int activationId, out bool autoRenew)
 		{
-			Result res = Result.UnknownError;
 			autoRenew = false;
 			activationId = 0;
 			if (Is64BitProcess)
 			{
-				res = GetActivationInfo_x64(ref activationId, ref autoRenew);
+				return GetActivationInfo_x64(ref activationId, ref autoRenew);
 			}
 			else
 			{
-				res = GetActivationInfo_x86(ref activationId, ref autoRenew);
+				return GetActivationInfo_x86(ref activationId, ref autoRenew);
 			}
-			return res;
 		}
 	}
 }
