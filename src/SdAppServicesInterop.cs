@@ -28,7 +28,7 @@ namespace Jalmetro.ApplicationServices
         /// as if the error occured within your own application (i.e. print it with FormatMessage()).
         /// </returns>
 		[DllImport("SdAppServices.dll", EntryPoint = "#1", CallingConvention=CallingConvention.Cdecl)]
-		private static extern Result Initialize_x86(int prodId, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringMarshaler")] string prodName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringMarshaler")] string companyName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringMarshaler")] string productVersion);
+		private static extern Result Initialize_x86(int prodId, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringMarshaler")] string productName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringMarshaler")] string companyName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringMarshaler")] string productVersion);
 
 		/// <summary>
 		/// Each native function is declared twice with the same export ordinal, once per library
@@ -36,7 +36,7 @@ namespace Jalmetro.ApplicationServices
 		/// library never has to be present.
 		/// </summary>
 		[DllImport("SdAppServices_x64.dll", EntryPoint = "#1", CallingConvention=CallingConvention.Cdecl)]
-		private static extern Result Initialize_x64(int prodId, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringMarshaler")] string prodName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringMarshaler")] string companyName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringMarshaler")] string productVersion);
+		private static extern Result Initialize_x64(int prodId, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringMarshaler")] string productName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringMarshaler")] string companyName, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringMarshaler")] string productVersion);
 
         /// <summary>
         /// This should be called when an application or game starts. This will immediately return to the caller, however the background 
