@@ -573,10 +573,10 @@ namespace Jalmetro.ApplicationServices
         /// </summary>
         /// <returns>Null if affiliate has not been specified previously, otherwise resulting from a query to the server.</returns>
 		[DllImport("SdAppServices.dll", EntryPoint = "#45", CallingConvention=CallingConvention.Cdecl)]
-		private static extern Result GetAffiliate_x86([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringBuilderMarshaler")] StringBuilder id, ref uint affiliateSize);
+		private static extern Result GetAffiliate_x86([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType="Jalmetro.ApplicationServices.UTF8StringBuilderMarshaler")] StringBuilder affiliate, ref uint affiliateSize);
 
 		[DllImport("SdAppServices_x64.dll", EntryPoint = "#45", CallingConvention=CallingConvention.Cdecl)]
-		private static extern Result GetAffiliate_x64([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringBuilderMarshaler")] StringBuilder id, ref ulong affiliateSize);
+		private static extern Result GetAffiliate_x64([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Jalmetro.ApplicationServices.UTF8StringBuilderMarshaler")] StringBuilder affiliate, ref ulong affiliateSize);
 
         /// <summary>
         /// Get the current version of the SAS library.

@@ -551,10 +551,10 @@ EXPORT(18, DetectConnection, (int *connected))
 	return Success;
 }
 
-EXPORT(45, GetAffiliate, (char *id, size_t *affiliateSize))
+EXPORT(45, GetAffiliate, (char *affiliate, size_t *affiliateSize))
 {
 	NEEDS_INIT;
-	return put_stored(property("Affiliate"), id, affiliateSize);
+	return put_stored(property("Affiliate"), affiliate, affiliateSize);
 }
 
 EXPORT(46, GetSASVersion, (char *version, size_t *versionSize))
