@@ -204,20 +204,20 @@ namespace Jalmetro.ApplicationServices
         /// changes (on startup when the license status is calculated from the cache, when a license verification is succesful, when a new activation was made, or when SdAppServices::ActivationStatusCode is returned by SdAppServices::VerifyActivation()).
         /// </summary>
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void LicenseChangedDelegate(IntPtr ptr);
+		private delegate void LicenseChangedDelegate(IntPtr context);
 
 		/// <summary>
 		/// Runs on whatever thread the native library fires from. The context pointer handed back
 		/// is only a key into the dictionary, never a real address, so it is looked up rather than
 		/// dereferenced.
 		/// </summary>
-		private static void OnLicenseChanged(IntPtr ptr)
+		private static void OnLicenseChanged(IntPtr context)
 		{
 			Sas.LicenseChangedDelegate del;
 			bool found;
 			lock (mLicenseChangeCallbackLock)
 			{
-				found = mLicenseChangedCallbackDictionary.TryGetValue(ptr, out del);
+				found = mLicenseChangedCallbackDictionary.TryGetValue(context, out del);
 			}
 			// A key with no entry is ignored, so a callback arriving for an unknown context does
 			// nothing.
@@ -606,10 +606,10 @@ namespace Jalmetro.ApplicationServices
         /// Set a delegate that will be used to update the progress bar for an upate download.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void DownloadUpdateDelegate_x86(IntPtr ptr, bool complete, uint downloaded, uint totalBytes);
+		private delegate void DownloadUpdateDelegate_x86(IntPtr context, bool complete, uint downloaded, uint totalBytes);
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void DownloadUpdateDelegate_x64(IntPtr ptr, bool complete, ulong downloaded, ulong totalBytes);
+		private delegate void DownloadUpdateDelegate_x64(IntPtr context, bool complete, ulong downloaded, ulong totalBytes);
 
 		private static object mDownloadUpdateCallbackLock = new object();
 		/// <summary>
@@ -629,13 +629,13 @@ namespace Jalmetro.ApplicationServices
 		/// Called by the 64-bit library with 64-bit byte counts. The context value selects the
 		/// caller's delegate.
 		/// </summary>
-		private static void OnDownloadUpdate_x64(IntPtr ptr, bool complete, ulong downloaded, ulong totalBytes)
+		private static void OnDownloadUpdate_x64(IntPtr context, bool complete, ulong downloaded, ulong totalBytes)
 		{
 			Sas.DownloadUpdateDelegate del;
 			bool found;
 			lock (mDownloadUpdateCallbackLock)
 			{
-				found = mDownloadUpdateCallbackDictionary.TryGetValue(ptr, out del);
+				found = mDownloadUpdateCallbackDictionary.TryGetValue(context, out del);
 			}
 			if ( found )
 			{
@@ -647,13 +647,13 @@ namespace Jalmetro.ApplicationServices
 		/// Called by the 32-bit library. The uint counts widen to whatever the managed delegate
 		/// takes without loss.
 		/// </summary>
-		private static void OnDownloadUpdate_x86(IntPtr ptr, bool complete, uint downloaded, uint totalBytes)
+		private static void OnDownloadUpdate_x86(IntPtr context, bool complete, uint downloaded, uint totalBytes)
 		{
 			Sas.DownloadUpdateDelegate del;
 			bool found;
 			lock (mDownloadUpdateCallbackLock)
 			{
-				found = mDownloadUpdateCallbackDictionary.TryGetValue(ptr, out del);
+				found = mDownloadUpdateCallbackDictionary.TryGetValue(context, out del);
 			}
 			if ( found )
 			{
@@ -1438,24 +1438,24 @@ namespace Jalmetro.ApplicationServices
 		/// </summary>
 		public static Result SetLicenseChangeCallback(Sas.LicenseChangedDelegate callback)
 		{
-			IntPtr ptr = IntPtr.Zero;
+			IntPtr context = IntPtr.Zero;
 			// The lock makes taking and advancing the counter and adding the entry one step, so two
 			// registrations on different threads never receive the same context value.
 			lock (mLicenseChangeCallbackLock)
 			{
-				ptr = mNextLicenseChangedKey;
+				context = mNextLicenseChangedKey;
 				mNextLicenseChangedKey += 1;
 				// The entry is added before the native call so a callback fired during registration
 				// can already find its delegate. Add throws if the key is already present.
-				mLicenseChangedCallbackDictionary.Add(ptr, callback);
+				mLicenseChangedCallbackDictionary.Add(context, callback);
 			}
 			if (Is64BitProcess)
 			{
-				return SetLicenseChangeCallback_x64(mStaticLicenseChangedDelegate, ptr);
+				return SetLicenseChangeCallback_x64(mStaticLicenseChangedDelegate, context);
 			}
 			else
 			{
-				return SetLicenseChangeCallback_x86(mStaticLicenseChangedDelegate, ptr);
+				return SetLicenseChangeCallback_x86(mStaticLicenseChangedDelegate, context);
 			}
 		}
 
@@ -1716,23 +1716,23 @@ namespace Jalmetro.ApplicationServices
 		/// </summary>
 		public static Result DownloadUpdate(Sas.DownloadUpdateDelegate callback)
 		{
-			IntPtr ptr = IntPtr.Zero;
+			IntPtr context = IntPtr.Zero;
 			lock(mDownloadUpdateCallbackLock)
 			{
-				ptr = mNextDownloadUpdateKey;
+				context = mNextDownloadUpdateKey;
 				mNextDownloadUpdateKey += 1;
 				// Added before the download starts so the first progress report can be routed.
-				mDownloadUpdateCallbackDictionary.Add(ptr, callback);
+				mDownloadUpdateCallbackDictionary.Add(context, callback);
 			}
 			if (Is64BitProcess)
 			{
 				// The x64 entry point takes the delegate with ulong counts and the x86 one takes
 				// uint, matching each library's pointer-sized byte counts.
-				return DownloadUpdate_x64(mStaticDownloadUpdateDelegate_x64, ptr);
+				return DownloadUpdate_x64(mStaticDownloadUpdateDelegate_x64, context);
 			}
 			else
 			{
-				return DownloadUpdate_x86(mStaticDownloadUpdateDelegate_x86, ptr);
+				return DownloadUpdate_x86(mStaticDownloadUpdateDelegate_x86, context);
 			}
 		}
 
