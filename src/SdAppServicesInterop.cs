@@ -644,12 +644,21 @@ namespace Jalmetro.ApplicationServices
 		}
 
 		/// <summary>
-		/// Called by the 32-bit library. The uint counts widen to the 64-bit handler's ulong counts
-		/// without loss.
+		/// Called by the 32-bit library. The uint counts widen to whatever the managed delegate
+		/// takes without loss.
 		/// </summary>
 		private static void OnDownloadUpdate_x86(IntPtr context, bool complete, uint downloaded, uint totalBytes)
 		{
-			OnDownloadUpdate_x64(context, complete, downloaded, totalBytes);
+			Sas.DownloadUpdateDelegate del;
+			bool found;
+			lock (mDownloadUpdateCallbackLock)
+			{
+				found = mDownloadUpdateCallbackDictionary.TryGetValue(context, out del);
+			}
+			if ( found )
+			{
+				del(complete, downloaded, totalBytes);
+			}
 		}
 
 		/// <summary>
